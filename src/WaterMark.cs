@@ -470,11 +470,9 @@ namespace Renteria.Drawing
 			// effect for later calls.
 			this.TextPosition=position;
 			System.Drawing.Image	img=this.Mark(fileName);				
-			// The output name is the part of the source path after its last backslash, added to
-			// the folder. For example, "C:\in\a.jpg" saved to "D:\out" becomes "D:\out\a.jpg".
-			if(!savePath.EndsWith(@"\"))
-				savePath+=@"\";
-			savePath+=fileName.Substring(fileName.LastIndexOf(@"\")+1);
+			// The output name is the source file's name, added to the folder. For example,
+			// "C:\in\a.jpg" saved to "D:\out" becomes "D:\out\a.jpg".
+			savePath=Path.Combine(savePath,Path.GetFileName(fileName));
 			img.Save(savePath);
 			return img;
 		}

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.Collections;
 
 namespace Renteria.Drawing
@@ -436,6 +437,13 @@ namespace Renteria.Drawing
 			// Image.FromFile keeps the source file open until the returned image is disposed. The
 			// caller owns the returned image.
 			System.Drawing.Image img=Image.FromFile(fileName);
+			// GDI+不能在索引像素格式（如GIF）的图像上创建Graphics，所以在它的全彩色副本上添加水印
+			if((img.PixelFormat&PixelFormat.Indexed)!=0)
+			{
+				Image source=img;
+				img=new Bitmap(source);
+				source.Dispose();
+			}
 			this.Mark(img);
 			return img;
 		}
@@ -473,7 +481,12 @@ namespace Renteria.Drawing
 			// The output name is the source file's name, added to the folder. For example,
 			// "C:\in\a.jpg" saved to "D:\out" becomes "D:\out\a.jpg".
 			savePath=Path.Combine(savePath,Path.GetFileName(fileName));
-			img.Save(savePath);
+			// 全彩色副本（见Mark）的RawFormat是MemoryBmp，要按原文件的格式保存
+			if(img.RawFormat.Guid==ImageFormat.MemoryBmp.Guid)
+				using(Image source=Image.FromFile(fileName))
+					img.Save(savePath,source.RawFormat);
+			else
+				img.Save(savePath);
 			return img;
 		}
 		/// <summary>

@@ -147,6 +147,20 @@ namespace Renteria.Drawing.Tests
 		}
 
 		[Fact]
+		public void MarkAndSave_SavesGifAsGifWithMark()
+		{
+			string source=WhiteFile("a.gif",ImageFormat.Gif);
+			string output=Directory.CreateDirectory(Path.Combine(folder,"out")).FullName;
+			new WaterMark{WaterMarkText="水印"}.MarkAndSave(source,output,WaterMarkPosition.RightBottom).Dispose();
+			using(Image saved=Image.FromFile(Path.Combine(output,"a.gif")))
+			{
+				Assert.Equal(ImageFormat.Gif,saved.RawFormat);
+				Rectangle ink=Ink(saved,Dark);
+				Assert.True(ink.Left>200&&ink.Top>100,"RightBottom ink at "+ink);
+			}
+		}
+
+		[Fact]
 		public void MarkAndSave_RefusesEmptyOrMissingFolder()
 		{
 			string source=WhiteFile("a.jpg",ImageFormat.Jpeg);

@@ -31,6 +31,7 @@ namespace Renteria.Drawing.Example
 				return 1;
 			}
 			Console.WriteLine("已保存到 "+Path.Combine(args[1],Path.GetFileName(args[0])));
+			Console.WriteLine("大图标 "+IconHandler.GetAssociatedIcon(args[0],IconSize.Large).Size);
 			return 0;
 		}
 	}

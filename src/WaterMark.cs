@@ -355,12 +355,12 @@ namespace Renteria.Drawing
 		//获得文本所占的SizeF
 		private SizeF StringSize(Image img,string str,Font font,StringFormat strFormat)
 		{
-			Image image=new Bitmap(1,1);
-			image=img;
+			Image image=img;
 			// The text is measured with a Graphics taken from the target image, so the size
 			// matches the surface that DrawString will paint on.
 			Graphics g=Graphics.FromImage(image);
 			SizeF strSize=g.MeasureString(str,font,new PointF(0.0f,0.0f),strFormat);
+			g.Dispose();
 			return strSize;
 		}
 
@@ -402,10 +402,13 @@ namespace Renteria.Drawing
 				// it.
 				if(ShowShadow)
 				{
-					g.DrawString(WaterMarkText,WaterMarkFont,new SolidBrush(ShadowColor),ShadowStartPoint(p,ShadowOffsetWidth,ShadowOffsetHeight),format);
+					using(SolidBrush shadowBrush=new SolidBrush(ShadowColor))
+						g.DrawString(WaterMarkText,WaterMarkFont,shadowBrush,ShadowStartPoint(p,ShadowOffsetWidth,ShadowOffsetHeight),format);
 				}
-				g.DrawString(WaterMarkText,WaterMarkFont,new SolidBrush(WaterMarkColor),p,format);
+				using(SolidBrush brush=new SolidBrush(WaterMarkColor))
+					g.DrawString(WaterMarkText,WaterMarkFont,brush,p,format);
 				g.Dispose();
+				format.Dispose();
 				
 			}
 			catch(System.Exception ex)
@@ -444,7 +447,15 @@ namespace Renteria.Drawing
 				img=new Bitmap(source);
 				source.Dispose();
 			}
-			this.Mark(img);
+			try
+			{
+				this.Mark(img);
+			}
+			catch
+			{
+				img.Dispose();
+				throw;
+			}
 			return img;
 		}
 		/// <summary>
@@ -522,7 +533,7 @@ namespace Renteria.Drawing
 				{
 					// A file that fails is skipped without any report. Its index is then missing
 					// from the progress values.
-					MarkAndSave(fileNames[i]);		
+					MarkAndSave(fileNames[i]).Dispose();		
 					// The value passed is the zero-based index of the file that just succeeded,
 					// not a count or a percentage.
 					onMarkProgressChanged(i);

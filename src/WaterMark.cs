@@ -355,10 +355,9 @@ namespace Renteria.Drawing
 		//获得文本所占的SizeF
 		private SizeF StringSize(Image img,string str,Font font,StringFormat strFormat)
 		{
-			Image image=img;
 			// The text is measured with a Graphics taken from the target image, so the size
 			// matches the surface that DrawString will paint on.
-			Graphics g=Graphics.FromImage(image);
+			Graphics g=Graphics.FromImage(img);
 			SizeF strSize=g.MeasureString(str,font,new PointF(0.0f,0.0f),strFormat);
 			g.Dispose();
 			return strSize;

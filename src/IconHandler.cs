@@ -22,14 +22,13 @@ namespace Renteria.Drawing
 		/// <returns></returns>
 		public static IntPtr GetAssociatedIconHandle(string Filename,IconSize size)
 		{
-			IntPtr Ret;			
 			SHFILEINFO FileInfo=new SHFILEINFO();
 			// SHGFI_LARGEICON is 0, so the large case sends only SHGFI_ICON. The return value is
 			// not used; the icon comes from the hIcon field that the call fills in.
 			if (size==IconSize.Small)
-				Ret=Win32.SHGetFileInfo(Filename,0,ref FileInfo,(uint)Marshal.SizeOf(FileInfo),(uint)(Win32.SHGFI_ICON|Win32.SHGFI_SMALLICON));
+				Win32.SHGetFileInfo(Filename,0,ref FileInfo,(uint)Marshal.SizeOf(FileInfo),Win32.SHGFI_ICON|Win32.SHGFI_SMALLICON);
 			else
-				Ret=Win32.SHGetFileInfo(Filename,0,ref FileInfo,(uint)Marshal.SizeOf(FileInfo),(uint)(Win32.SHGFI_ICON|Win32.SHGFI_LARGEICON));
+				Win32.SHGetFileInfo(Filename,0,ref FileInfo,(uint)Marshal.SizeOf(FileInfo),Win32.SHGFI_ICON|Win32.SHGFI_LARGEICON);
 			return FileInfo.hIcon;
 		}
 		/// <summary>

@@ -358,7 +358,7 @@ namespace Renteria.Drawing
 			// The text is measured with a Graphics taken from the target image, so the size
 			// matches the surface that DrawString will paint on.
 			Graphics g=Graphics.FromImage(img);
-			SizeF strSize=g.MeasureString(str,font,new PointF(0.0f,0.0f),strFormat);
+			SizeF strSize=g.MeasureString(str,font,PointF.Empty,strFormat);
 			g.Dispose();
 			return strSize;
 		}
